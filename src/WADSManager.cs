@@ -242,9 +242,9 @@ namespace Com.weldaVo.iwCommandUtilities
                                 if (uiRead > 0)
                                 {
                                     // Bytes are halved into chars: 10 bytes give 5 chars.
-                                    // PtrToStringAuto decodes as UTF-16 on Windows, which matches
-                                    // how WriteAlternateStream stores the text.
-                                    strRes.Append(Marshal.PtrToStringAuto(readBlock, (int)uiRead / 2));
+                                    // PtrToStringUni decodes as UTF-16 on every platform, which
+                                    // matches how WriteAlternateStream stores the text.
+                                    strRes.Append(Marshal.PtrToStringUni(readBlock, (int)uiRead / 2));
                                 }
                                 else
                                 {

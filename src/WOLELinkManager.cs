@@ -105,8 +105,7 @@ namespace Com.weldaVo.iwCommandUtilities
 
             if (!_wDoc.IsCompoundFile)
             {
-                // The Open XML path returns false even after a successful write, because bRet is
-                // never set.
+                // The Open XML path returns true once the link is written.
                 return ModifyOpenXMLFile();
             }
 
@@ -183,6 +182,7 @@ namespace Com.weldaVo.iwCommandUtilities
 				}
 
 				((IWSLinkStream)comDoc).Stream = _wDoc.AdditionalProperties?.ItemByName("weldaVoLink")?.Value;
+				bRet = true;
 			}
 			catch (Exception exc)
 			{

@@ -1,0 +1,64 @@
+using System.IO;
+using weldaVo.IWInterfaces;
+using Xunit;
+
+namespace Com.weldaVo.iwCommandUtilities.Tests
+{
+    public class ProfileTests : TempFolder
+    {
+        const string Profile = "{\"id\":\"DB!12.3\",\"database\":\"DB\",\"docnum\":12,\"versionnumber\":3,\"weldaVoLink\":\"iwl:BrivaVo=DB!12.3\"}";
+
+        [Fact]
+        public void WriteBackupProfile_CreatesBackupBesideFile()
+        {
+            string file = NewFile("memo.txt");
+
+            Assert.Equal(file + ".profile", WADSManager.GetWritableAltStreamName(file, "user.profile"));
+            Assert.False(WADSManager.WriteBackupProfile(file, "user.profile", Profile, true));
+            Assert.True(WADSManager.WriteBackupProfile(file, "user.profile", Profile));
+            Assert.Equal(Profile, File.ReadAllText(file + ".profile"));
+            Assert.Equal(Profile, WADSManager.ReadBackupProfile(file, "user.profile").ToString());
+        }
+
+        [Fact]
+        public void WriteBackupProfile_ReplacesOnlyJsonBackup()
+        {
+            string file = NewFile("memo.txt");
+            WADSManager.WriteBackupProfile(file, "user.profile", "{\"a\":1}");
+            Assert.True(WADSManager.WriteBackupProfile(file, "user.profile", "{\"a\":2}", true));
+            Assert.Equal("{\"a\":2}", File.ReadAllText(file + ".profile"));
+
+            File.WriteAllText(file + ".profile", "profile_id=1");
+            Assert.False(WADSManager.WriteBackupProfile(file, "user.profile", "{\"a\":3}"));
+            Assert.Equal("profile_id=1", File.ReadAllText(file + ".profile"));
+        }
+
+        [Fact]
+        public void LinkManager_TakesDocumentFromBackupProfile()
+        {
+            string file = NewFile("memo.txt");
+            WADSManager.WriteBackupProfile(file, "user.profile", Profile);
+
+            IWDocument doc = new WOLELinkManager(file).WDocument;
+
+            Assert.Equal(file, doc.FilePath);
+            Assert.Equal("DB", doc.Database);
+            Assert.Equal(12, doc.DocNum);
+            Assert.Equal(3, doc.VersionNumber);
+            Assert.True(doc.HasweldaVoLink);
+            Assert.Equal("iwl:BrivaVo=DB!12.3", doc.AdditionalProperties.ItemByName("weldaVoLink").Value);
+        }
+
+        [Fact]
+        public void LinkManager_WithoutProfileGivesPlainDocument()
+        {
+            string file = NewFile("memo.txt");
+            File.WriteAllText(file + ".profile", "not json");
+
+            IWDocument doc = new WOLELinkManager(file).WDocument;
+
+            Assert.Equal(file, doc.FilePath);
+            Assert.False(doc.HasweldaVoLink);
+        }
+    }
+}
