@@ -42,6 +42,21 @@ namespace Com.weldaVo.iwCommandUtilities.Tests
         }
 
         [Fact]
+        public void CompoundFile_WriteThenReadLink()
+        {
+            string path = Path.Combine(Folder, "letter.doc");
+            File.WriteAllBytes(path, new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1, 0, 0, 0, 0 });
+            Assert.Equal("", new WOLELinkManager(LinkedDocument(), path).GetLinksFromFile());
+
+            Assert.True(new WOLELinkManager(LinkedDocument(), path).ShouldUpdateLinks());
+            Assert.Equal(Link, new WOLELinkManager(new WDocument(), path).GetLinksFromFile());
+
+            var other = JObject.Parse("{\"weldaVoLink\":\"other\"}").ToObject<WDocument>();
+            Assert.True(new WOLELinkManager(other, path).ShouldUpdateLinks());
+            Assert.Equal(Link, new WOLELinkManager(new WDocument(), path).GetLinksFromFile());
+        }
+
+        [Fact]
         public void PlainFile_HasNoLinkAndTakesNone()
         {
             string path = NewFile("plain.txt");

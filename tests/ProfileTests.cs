@@ -9,6 +9,64 @@ namespace Com.weldaVo.iwCommandUtilities.Tests
         const string Profile = "{\"id\":\"DB!12.3\",\"database\":\"DB\",\"docnum\":12,\"versionnumber\":3,\"weldaVoLink\":\"iwl:BrivaVo=DB!12.3\"}";
 
         [Fact]
+        public void AlternateStream_WriteThenReadUnicodeLines()
+        {
+            string file = NewFile("memo.txt");
+            const string text = "{\"name\":\"Grüße\",\n\"note\":\"€ 𝄞\"}\r\nline 2";
+
+            Assert.False(WADSManager.WriteAlternateStream(file, "user.profile", text));
+
+            Assert.True(WADSManager.DefaultAlternateStreamExists(file, "user.profile"));
+            Assert.Equal(text, WADSManager.ReadAlternateStream(file, "user.profile").ToString());
+            Assert.False(File.Exists(file + ".profile"));
+            Assert.Equal("content", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void AlternateStream_FallsBackToBackupWhenStreamCannotBeWritten()
+        {
+            string file = NewFile("memo.txt");
+            Directory.CreateDirectory(file + ":user.profile");
+
+            Assert.True(WADSManager.WriteAlternateStream(file, "user.profile", Profile));
+
+            Assert.Equal(Profile, WADSManager.ReadBackupProfile(file, "user.profile").ToString());
+            Assert.False(WADSManager.WriteAlternateStream(file, "user.profile", Profile, false));
+        }
+
+        [Fact]
+        public void AlternateStream_RemoveAndEmptyTextDeleteStreamAndBackup()
+        {
+            string file = NewFile("memo.txt");
+            WADSManager.WriteBackupProfile(file, "user.profile", "{\"a\":1}");
+            WADSManager.WriteAlternateStream(file, "user.profile", Profile);
+            Assert.Equal(Profile, File.ReadAllText(file + ".profile"));
+
+            WADSManager.RemoveAlternateStream(file, "user.profile");
+            Assert.False(WADSManager.DefaultAlternateStreamExists(file, "user.profile"));
+            Assert.False(File.Exists(file + ".profile"));
+
+            WADSManager.WriteAlternateStream(file, "user.profile", Profile);
+            WADSManager.WriteBackupProfile(file, "user.profile", Profile);
+            Assert.False(WADSManager.WriteAlternateStream(file, "user.profile", ""));
+            Assert.False(WADSManager.DefaultAlternateStreamExists(file, "user.profile"));
+            Assert.False(File.Exists(file + ".profile"));
+            Assert.Equal("", WADSManager.ReadAlternateStream(file, "user.profile").ToString());
+        }
+
+        [Fact]
+        public void LinkManager_TakesDocumentFromProfileStream()
+        {
+            string file = NewFile("memo.txt");
+            WADSManager.WriteAlternateStream(file, "user.profile", Profile);
+
+            IWDocument doc = new WOLELinkManager(file).WDocument;
+
+            Assert.Equal(new object[] { file, "DB!12.3", 12L }, new object[] { doc.FilePath, doc.ID, doc.DocNum });
+            Assert.True(doc.HasweldaVoLink);
+        }
+
+        [Fact]
         public void WriteBackupProfile_CreatesBackupBesideFile()
         {
             string file = NewFile("memo.txt");
