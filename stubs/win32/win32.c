@@ -331,13 +331,16 @@ HRESULT StgOpenStorage(const WCHAR *name, void *priority, uint32_t mode, void *e
     static const uint8_t signature[8] = { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 };
     uint8_t head[8];
     *out = NULL;
-    int fd = open_path(name, O_RDONLY);
-    if (fd < 0)
-        return STG_E_FILENOTFOUND;
-    ssize_t n = read(fd, head, sizeof head);
-    close(fd);
-    if (n != sizeof head || memcmp(head, signature, sizeof head) != 0)
-        return STG_E_FILEALREADYEXISTS; /* Windows' answer for a file that is no compound file */
-    *out = new_object(StorageVtbl, 0xB, -1, utf8(name));
+    char *path = utf8(name);
+    int fd = open_file(path, O_RDONLY);
+    ssize_t n = fd < 0 ? -1 : read(fd, head, sizeof head);
+    if (fd >= 0)
+        close(fd);
+    if (n != sizeof head || memcmp(head, signature, sizeof head) != 0) {
+        free(path);
+        /* STG_E_FILEALREADYEXISTS is Windows' answer for a file that is no compound file */
+        return fd < 0 ? STG_E_FILENOTFOUND : STG_E_FILEALREADYEXISTS;
+    }
+    *out = new_object(StorageVtbl, 0xB, -1, path);
     return S_OK;
 }
