@@ -120,12 +120,12 @@ namespace Com.weldaVo.iwCommandUtilities
                 catch (Exception e)
                 {
                     // When any step fails, the text goes to the backup file beside the original,
-                    // and true tells the caller that only the backup holds it.
+                    // and true tells the caller that only the backup holds it; false when the
+                    // backup was not written either.
                     if (createBackup == true)
                     {
                         Log.Info(e.Message + ".  Unable to write profile for '" + currentfile + "'.");
-                        WriteBackupProfile(currentfile, m_StreamName, text, false);
-                        ret = true;
+                        ret = WriteBackupProfile(currentfile, m_StreamName, text, false);
                     }
                     else
                     {

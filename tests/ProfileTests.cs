@@ -32,6 +32,10 @@ namespace Com.weldaVo.iwCommandUtilities.Tests
 
             Assert.Equal(Profile, WADSManager.ReadBackupProfile(file, "user.profile").ToString());
             Assert.False(WADSManager.WriteAlternateStream(file, "user.profile", Profile, false));
+
+            File.WriteAllText(file + ".profile", "profile_id=1");
+            Assert.False(WADSManager.WriteAlternateStream(file, "user.profile", Profile));
+            Assert.Equal("profile_id=1", File.ReadAllText(file + ".profile"));
         }
 
         [Fact]
