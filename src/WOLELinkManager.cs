@@ -202,6 +202,7 @@ namespace Com.weldaVo.iwCommandUtilities
 
 		private string GetLinkFromCompoundFile()
 		{
+			IStorage comp = null;
 			try
 			{
 				// Requires both the document's FilePath and _filePath to be set. The existence
@@ -215,7 +216,6 @@ namespace Com.weldaVo.iwCommandUtilities
 				{
 					return string.Empty;
 				}
-				IStorage comp = null;
 				NativeMethods.StgOpenStorage(_filePath, null, NativeMethods.STGM.SHARE_EXCLUSIVE,
 					IntPtr.Zero, 0, out comp);
 				if (comp != null)
@@ -259,6 +259,15 @@ namespace Com.weldaVo.iwCommandUtilities
 			catch (Exception exc)
 			{
 				Log.PublishException(ExceptionType.Warning, exc, "GetLinkFromCompoundFile");
+			}
+			finally
+			{
+				// A file without the link stream throws above; the storage is released all the
+				// same, so that it does not keep the file locked.
+				if (comp != null)
+				{
+					Marshal.ReleaseComObject(comp);
+				}
 			}
 
 			return string.Empty;

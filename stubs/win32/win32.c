@@ -12,6 +12,7 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/file.h>
 #include <sys/stat.h>
 #include <unistd.h>
 
@@ -21,11 +22,13 @@ typedef uint32_t ULONG;
 
 #define GENERIC_READ 0x80000000u
 #define GENERIC_WRITE 0x40000000u
+#define STGM_SHARE_EXCLUSIVE 0x10u
 #define S_OK 0
 #define E_NOTIMPL ((HRESULT)0x80004001)
 #define E_NOINTERFACE ((HRESULT)0x80004002)
 #define STG_E_FILENOTFOUND ((HRESULT)0x80030002)
 #define STG_E_ACCESSDENIED ((HRESULT)0x80030005)
+#define STG_E_SHAREVIOLATION ((HRESULT)0x80030020)
 #define STG_E_FILEALREADYEXISTS ((HRESULT)0x80030050)
 
 /* UTF-16 text from the managed side as UTF-8 for the file system; the caller frees it. */
@@ -181,7 +184,7 @@ typedef struct {
     void **vtbl;
     ULONG refs;
     uint32_t iid; /* Data1 of IID_IStorage or IID_IStream */
-    int fd;       /* a stream's file */
+    int fd;       /* a stream's file, or the file a storage holds locked */
     char *path;   /* a storage's file */
 } Object;
 
@@ -334,13 +337,20 @@ HRESULT StgOpenStorage(const WCHAR *name, void *priority, uint32_t mode, void *e
     char *path = utf8(name);
     int fd = open_file(path, O_RDONLY);
     ssize_t n = fd < 0 ? -1 : read(fd, head, sizeof head);
-    if (fd >= 0)
-        close(fd);
     if (n != sizeof head || memcmp(head, signature, sizeof head) != 0) {
+        if (fd >= 0)
+            close(fd);
         free(path);
         /* STG_E_FILEALREADYEXISTS is Windows' answer for a file that is no compound file */
         return fd < 0 ? STG_E_FILENOTFOUND : STG_E_FILEALREADYEXISTS;
     }
-    *out = new_object(StorageVtbl, 0xB, -1, path);
+    /* The storage holds the file locked until its last Release: STGM_SHARE_EXCLUSIVE shuts out
+       every other opening, as on Windows, even one in the same process. */
+    if (flock(fd, ((mode & STGM_SHARE_EXCLUSIVE) ? LOCK_EX : LOCK_SH) | LOCK_NB) != 0) {
+        close(fd);
+        free(path);
+        return STG_E_SHAREVIOLATION;
+    }
+    *out = new_object(StorageVtbl, 0xB, fd, path);
     return S_OK;
 }
