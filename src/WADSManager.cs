@@ -63,13 +63,14 @@ namespace Com.weldaVo.iwCommandUtilities
                 IntPtr hStream = IntPtr.Zero;
                 try
                 {
-                    // First, delete any file that exists.
-                    NativeMethods.DeleteFile(m_StreamName);
-
-                    // The parent's write time is captured before the stream is created, because
-                    // creating and writing the stream would change the file's times.
+                    // The parent's write time is captured before the stream is deleted, because
+                    // deleting, creating and writing the stream would change the file's times.
                     DateTime writeTime = File.GetLastWriteTimeUtc(currentfile);
                     long fileTime = writeTime.ToFileTime();
+
+                    // Then, delete any file that exists.
+                    NativeMethods.DeleteFile(m_StreamName);
+
                     // With onlyUpdateExistingProfile set to true, this only refreshes a backup
                     // file that already exists. It never creates a new one while the stream write
                     // is still expected to succeed.

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using weldaVo.IWInterfaces;
 using Xunit;
@@ -20,6 +21,11 @@ namespace Com.weldaVo.iwCommandUtilities.Tests
             Assert.Equal(text, WADSManager.ReadAlternateStream(file, "user.profile").ToString());
             Assert.False(File.Exists(file + ".profile"));
             Assert.Equal("content", File.ReadAllText(file));
+
+            var written = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(file, written);
+            Assert.False(WADSManager.WriteAlternateStream(file, "user.profile", text));
+            Assert.Equal(written, File.GetLastWriteTimeUtc(file));
         }
 
         [Fact]

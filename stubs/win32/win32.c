@@ -10,6 +10,7 @@
 #include <errno.h>
 #include <fcntl.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <sys/file.h>
@@ -80,6 +81,17 @@ static int open_path(const WCHAR *name, int flags)
     return fd;
 }
 
+/* NTFS keeps one set of times per file, a named stream's among them: cuts a stream's path
+   "file:name" to its file's and answers 1, or answers 0 for a path that names no stream. */
+static int stream_file(char *path)
+{
+    char *colon = strrchr(path, ':'), *slash = strrchr(path, '/');
+    if (!colon || (slash && colon < slash))
+        return 0;
+    *colon = 0;
+    return 1;
+}
+
 /* ---- kernel32 ---- */
 
 intptr_t CreateFileW(const WCHAR *name, uint32_t access, uint32_t share, void *security,
@@ -128,6 +140,10 @@ int DeleteFileW(const WCHAR *name)
 {
     char *path = utf8(name);
     int ok = unlink(path) == 0;
+    if (ok && stream_file(path)) { /* deleting a stream changes its file */
+        struct timespec now[2] = { { 0, UTIME_OMIT }, { 0, UTIME_NOW } };
+        utimensat(AT_FDCWD, path, now, 0);
+    }
     free(path);
     return ok;
 }
@@ -169,6 +185,11 @@ int SetFileInformationByHandle(intptr_t handle, int infoClass, const FILE_BASIC_
         return 0;
     }
     struct timespec times[2] = { file_time(info->LastAccessTime), file_time(info->LastWriteTime) };
+    char link[32], path[4096];
+    snprintf(link, sizeof link, "/proc/self/fd/%d", (int)handle);
+    ssize_t n = readlink(link, path, sizeof path - 1);
+    if (n > 0 && (path[n] = 0, stream_file(path))) /* a stream's times are its file's */
+        return utimensat(AT_FDCWD, path, times, 0) == 0;
     return futimens((int)handle, times) == 0;
 }
 
