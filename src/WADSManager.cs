@@ -365,10 +365,14 @@ namespace Com.weldaVo.iwCommandUtilities
             try
             {
                 string mStreamName = currentfile + ":" + altStreamName;
-                // The stream is deleted only when GetFileAttributes shows that it exists.
-                if (NativeMethods.GetFileAttributes(mStreamName) != -1)
+                // The stream is deleted only when GetFileAttributes shows that it exists, under
+                // the lock that readers and writers of the stream hold.
+                lock (_lock)
                 {
-                    NativeMethods.DeleteFile(mStreamName);
+                    if (NativeMethods.GetFileAttributes(mStreamName) != -1)
+                    {
+                        NativeMethods.DeleteFile(mStreamName);
+                    }
                 }
                 string backupProfileName = GetWritableAltStreamName(currentfile, altStreamName);
                 if (File.Exists(backupProfileName))

@@ -244,6 +244,7 @@ namespace Com.weldaVo.iwCommandUtilities
 						// The stream is read in one call using the size from Stat. The bytes are
 						// decoded as UTF-16, matching how the link is written.
 						stream.Read(result, result.Length, readPosition);
+						Marshal.FreeCoTaskMem(readPosition);
                         content = Encoding.Unicode.GetString(result);
                         result = null;
 					}
