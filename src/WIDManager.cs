@@ -113,10 +113,10 @@ namespace Com.weldaVo.iwCommandUtilities
 				int nIndex2 = docID.IndexOf('.', nIndex);
 				if (nIndex2 > 0 && docID.Length > (nIndex2 + 1))
 				{
-					string wdocID = docID.Substring(nIndex2 + 1);
-					if (FileUtil.IsNumeric(wdocID))
+					string wsVN = docID.Substring(nIndex2 + 1);
+					if (FileUtil.IsNumeric(wsVN))
 					{
-						wdocVersion = (long)Convert.ChangeType(wdocID, typeof(long));
+						wdocVersion = (long)Convert.ChangeType(wsVN, typeof(long));
 					}
 
 					string wDocNumStr = docID.Substring(nIndex + 1, nIndex2 - nIndex - 1);
@@ -210,7 +210,7 @@ namespace Com.weldaVo.iwCommandUtilities
 						}
 						else if (item is string)
 						{
-							SerializableAttribute(ref wObjs, item as string);
+							AddObjectFromID(ref wObjs, item as string);
 						}
 					}
 				}
@@ -219,7 +219,7 @@ namespace Com.weldaVo.iwCommandUtilities
 					string sourceId = contextItems as string;
 					if (!String.IsNullOrEmpty(sourceId))
 					{
-						SerializableAttribute(ref wObjs, sourceId);
+						AddObjectFromID(ref wObjs, sourceId);
 					}
 				}
 			}
@@ -232,7 +232,7 @@ namespace Com.weldaVo.iwCommandUtilities
 		/// Adds the object parsed from the ID to the collection, creating the collection only when
 		/// there is something to add.
 		/// </summary>
-		static void SerializableAttribute(ref IWObjects wObjs, string id)
+		static void AddObjectFromID(ref IWObjects wObjs, string id)
 		{
 			var item = GetPartialObjectInfoFromID(id);
 			if (item != null)
