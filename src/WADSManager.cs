@@ -58,7 +58,7 @@ namespace Com.weldaVo.iwCommandUtilities
             {
                 // The "file:stream" path form addresses the named data stream of the file, for
                 // example "c:\temp\test.txt:user.profile".
-                string m_StreamName = currentfile + ":" + altStreamName;
+                string streamName = currentfile + ":" + altStreamName;
                 IntPtr pBuff = IntPtr.Zero;
                 IntPtr hStream = IntPtr.Zero;
                 try
@@ -69,15 +69,15 @@ namespace Com.weldaVo.iwCommandUtilities
                     long fileTime = writeTime.ToFileTime();
 
                     // Then, delete any file that exists.
-                    NativeMethods.DeleteFile(m_StreamName);
+                    NativeMethods.DeleteFile(streamName);
 
                     // With onlyUpdateExistingProfile set to true, this only refreshes a backup
                     // file that already exists. It never creates a new one while the stream write
                     // is still expected to succeed.
-                    WriteBackupProfile(currentfile, m_StreamName, text, true);
+                    WriteBackupProfile(currentfile, streamName, text, true);
 
                     // No need to write if file doesn't exist or access is denied.
-                    hStream = NativeMethods.CreateFile(m_StreamName, (uint)0x40000000, 2, IntPtr.Zero, 2, 0, IntPtr.Zero); //GENERIC_WRITE, FILE_SHARE_DELETE, CREATE_ALWAYS
+                    hStream = NativeMethods.CreateFile(streamName, 0x40000000, 2, IntPtr.Zero, 2, 0, IntPtr.Zero); //GENERIC_WRITE, FILE_SHARE_DELETE, CREATE_ALWAYS
                     // ownsHandle is false, so this wrapper is used only for the IsInvalid check.
                     // The handle is closed by CloseHandle in the finally block.
                     SafeFileHandle securedHandle = new SafeFileHandle(hStream, false);
@@ -101,7 +101,7 @@ namespace Com.weldaVo.iwCommandUtilities
                             // write that returns true is not reported.
                             if (2 * len != dwBytesWrote)
                             {
-                                throw new InvalidDataException(String.Format("Bytes written {0} should be {1} for file {2}.", dwBytesWrote, 2 * len, m_StreamName));
+                                throw new InvalidDataException(String.Format("Bytes written {0} should be {1} for file {2}.", dwBytesWrote, 2 * len, streamName));
                             }
                             throw new InvalidDataException("WriteFile() returned false");
                         }
@@ -126,7 +126,7 @@ namespace Com.weldaVo.iwCommandUtilities
                     if (createBackup == true)
                     {
                         Log.Info(e.Message + ".  Unable to write profile for '" + currentfile + "'.");
-                        ret = WriteBackupProfile(currentfile, m_StreamName, text, false);
+                        ret = WriteBackupProfile(currentfile, streamName, text, false);
                     }
                     else
                     {
@@ -202,9 +202,9 @@ namespace Com.weldaVo.iwCommandUtilities
             {
                 Log.TraceEnter();
 
-                IntPtr _fileHandle = IntPtr.Zero;
+                IntPtr fileHandle = IntPtr.Zero;
                 StringBuilder strRes = new StringBuilder();
-                string m_StreamName = currentfile + ":" + altStreamName;
+                string streamName = currentfile + ":" + altStreamName;
                 int bufferSize = 8192;
                 IntPtr readBlock = IntPtr.Zero;
 
@@ -212,15 +212,15 @@ namespace Com.weldaVo.iwCommandUtilities
                 {
                     SafeFileHandle securedHandle = null;
                     // First check if the stream exists.  If so, read it.
-                    if (NativeMethods.GetFileAttributes(m_StreamName) != -1)
+                    if (NativeMethods.GetFileAttributes(streamName) != -1)
                     {
                         //Create read-only handle to alternate stream including opening the stream (GENERIC_READ=0x80000000, FILE_SHARE_READ=0x00000001, OPEN_EXISTING=3, 0=use default file attribute)
-                        _fileHandle = NativeMethods.CreateFile(m_StreamName, 0x80000000, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
-                        securedHandle = new SafeFileHandle(_fileHandle, false);
+                        fileHandle = NativeMethods.CreateFile(streamName, 0x80000000, 1, IntPtr.Zero, 3, 0, IntPtr.Zero);
+                        securedHandle = new SafeFileHandle(fileHandle, false);
                     }
                     if (securedHandle != null && !securedHandle.IsInvalid)
                     {
-                        uint bytesRead = 0;
+                        uint readResult = 0;
 
                         // An 8192-byte buffer holds up to 4096 UTF-16 chars per read. Longer
                         // streams are read over several loop passes.
@@ -236,9 +236,9 @@ namespace Com.weldaVo.iwCommandUtilities
 
                             // The return value is the Win32 BOOL, not a byte count. A non-zero
                             // value means success, and uiRead holds the byte count.
-                            bytesRead = NativeMethods.ReadFile(_fileHandle, readBlock, bufferSize, out uiRead, null);
+                            readResult = NativeMethods.ReadFile(fileHandle, readBlock, bufferSize, out uiRead, null);
 
-                            if (bytesRead > 0)  //true
+                            if (readResult > 0)  //true
                             {
                                 if (uiRead > 0)
                                 {
@@ -268,7 +268,7 @@ namespace Com.weldaVo.iwCommandUtilities
                                 throw new InvalidDataException("ReadFile() returned false");
                             }
 
-                        } while (bytesRead > 0);
+                        } while (readResult > 0);
                     }
                 }
                 catch (Exception exc)
@@ -279,10 +279,10 @@ namespace Com.weldaVo.iwCommandUtilities
                 }
                 finally
                 {
-                    if (_fileHandle != IntPtr.Zero)
+                    if (fileHandle != IntPtr.Zero)
                     {
-                        NativeMethods.CloseHandle(_fileHandle);
-                        _fileHandle = IntPtr.Zero;
+                        NativeMethods.CloseHandle(fileHandle);
+                        fileHandle = IntPtr.Zero;
                     }
                     if (readBlock != IntPtr.Zero)
                     {
@@ -364,14 +364,14 @@ namespace Com.weldaVo.iwCommandUtilities
             Log.TraceEnter();
             try
             {
-                string mStreamName = currentfile + ":" + altStreamName;
+                string streamName = currentfile + ":" + altStreamName;
                 // The stream is deleted only when GetFileAttributes shows that it exists, under
                 // the lock that readers and writers of the stream hold.
                 lock (_lock)
                 {
-                    if (NativeMethods.GetFileAttributes(mStreamName) != -1)
+                    if (NativeMethods.GetFileAttributes(streamName) != -1)
                     {
-                        NativeMethods.DeleteFile(mStreamName);
+                        NativeMethods.DeleteFile(streamName);
                     }
                 }
                 string backupProfileName = GetWritableAltStreamName(currentfile, altStreamName);
@@ -404,9 +404,9 @@ namespace Com.weldaVo.iwCommandUtilities
             {
                 return false;
             }
-            string mStreamName = currentfile + ":" + altStreamName;
+            string streamName = currentfile + ":" + altStreamName;
             // Only the stream is checked. A backup file alone does not count as existing.
-            return !(NativeMethods.GetFileAttributes(mStreamName) == -1);
+            return !(NativeMethods.GetFileAttributes(streamName) == -1);
         }
 
         /*!
@@ -446,7 +446,7 @@ namespace Com.weldaVo.iwCommandUtilities
                                 // An existing backup is replaced only if it parses as a JSON
                                 // object. If it is not valid JSON, the file is left as it is and
                                 // false is returned.
-                                var profileObj = Newtonsoft.Json.Linq.JObject.Parse(previousProfile.ToString());
+                                Newtonsoft.Json.Linq.JObject.Parse(previousProfile.ToString());
                                 File.Delete(writableProfileName);
                             }
                             catch
