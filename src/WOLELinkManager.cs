@@ -227,26 +227,24 @@ namespace Com.weldaVo.iwCommandUtilities
 					if (stream != null)
 					{
 						System.Runtime.InteropServices.ComTypes.STATSTG statstg; //STGTY_STREAM
-						long offset = 0;
-						stream.Seek(offset, 0, IntPtr.Zero);
+						stream.Seek(0, 0, IntPtr.Zero);
 						stream.Stat(out statstg, 1);
 
 						// Convert 64bit size to 32
-						var omega = statstg.cbSize;
+						var streamSize = statstg.cbSize;
 						// Clears the low 32 bits, so that subtracting leaves only the low 32-bit
 						// part of the size. For example, 0x1_0000_0010 becomes 0x10. Streams of 4
 						// GB or more would be truncated.
-						long sigma = (omega >> 32) << 32;
-                        int sizeLong = (int)(omega - sigma);
+						long highPart = (streamSize >> 32) << 32;
+                        int size = (int)(streamSize - highPart);
                         IntPtr readPosition = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(Int32)));
 
-						byte[] result = new byte[sizeLong];
+						byte[] result = new byte[size];
 						// The stream is read in one call using the size from Stat. The bytes are
 						// decoded as UTF-16, matching how the link is written.
 						stream.Read(result, result.Length, readPosition);
 						Marshal.FreeCoTaskMem(readPosition);
                         content = Encoding.Unicode.GetString(result);
-                        result = null;
 					}
 					Marshal.ReleaseComObject(stream);
 					stream = null;
