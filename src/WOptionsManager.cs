@@ -64,8 +64,7 @@ namespace Com.weldaVo.iwCommandUtilities
                     IWOptionKeys wOptionKeys = wOption.OptionNameValueCollection;
                     if (wOptionKeys != null && wOptionKeys.Count > 0)
                     {
-                        IWContextItem wContextItem = null;
-                        wContextItem = wOptionKeys.ItemByName(optionKey);
+                        IWContextItem wContextItem = wOptionKeys.ItemByName(optionKey);
                         // ItemByIndex is missing from the IWOptionKeys collection, so we can't retrieve the specific value by index
                         if (wContextItem != null)
                         {
